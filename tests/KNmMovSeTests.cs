@@ -11,6 +11,7 @@ namespace KNmMovSeBD.Tests
     public class KNmMovSeTests : IDisposable
     {
         private readonly String servidor;
+        private readonly String direccion;
         private readonly KNmMovSe cliente = new KNmMovSe();
         private ServiceHost host;
 
@@ -20,7 +21,8 @@ namespace KNmMovSeBD.Tests
             libre.Start();
             servidor = "localhost:" + ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
-            host = KNmMovSeWCF.Program.Iniciar("net.tcp://" + servidor + "/KNmMovSeWCF");
+            direccion = "net.tcp://" + servidor + "/KNmMovSeWCF";
+            host = KNmMovSeWCF.Program.Iniciar(direccion);
             cliente.Set_Appserver(servidor, "KNmMovSeWCF");
         }
 
@@ -39,7 +41,7 @@ namespace KNmMovSeBD.Tests
         private void Reiniciar()
         {
             host.Abort();
-            host = KNmMovSeWCF.Program.Iniciar("net.tcp://" + servidor + "/KNmMovSeWCF");
+            host = KNmMovSeWCF.Program.Iniciar(direccion);
         }
 
         private Object GetRecords(String pComando)
@@ -57,6 +59,7 @@ namespace KNmMovSeBD.Tests
             Assert.Equal(0, Ingresar("ana", out error));
             Assert.Equal("Empleados 'SELECT 1' ['']", GetRecords("SELECT 1"));
         }
+
         [Fact]
         public void ProgramLoginSinUsuarioDevuelveUno()
         {
