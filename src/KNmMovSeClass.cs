@@ -84,10 +84,10 @@ namespace KNmMovSeBD
             }
             catch (System.TimeoutException ex)
             {
+                // The server may have applied the delta before the reply was lost, so it is not
+                // sent again: the session is rebuilt and the failure reported.
                 InicializaServer();
-                Object rpta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rpta == null) { return System.DBNull.Value; }
-                else return rpta;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -307,19 +307,18 @@ namespace KNmMovSeBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // A connection failure during login is returned as the value 0 with the message in
-                // p_txtError, not thrown. This also happens when InicializaServer calls it, and
-                // that caller only treats the value 1 as a failure.
+                // A connection failure during login is returned as the value 1 with the message in
+                // p_txtError, not thrown, so InicializaServer also treats it as a failure.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -518,12 +517,9 @@ namespace KNmMovSeBD
             }
             catch (System.TimeoutException ex)
             {
+                // The statement may have run before the reply was lost, so it is not run again.
                 InicializaServer();
-                Object[] pDataIN2 = (Object[])pDataIN;
-                Object[] pDataOUT2;
-                int rpta = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return rpta;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -541,7 +537,7 @@ namespace KNmMovSeBD
         {
             Set_Appserver(g_valueA, g_valueB);
             int ValorRetorno = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            // A login result of 1 aborts the retry, and the server's error text is surfaced as a
+            // A login result of 1 aborts the retry, and its error text is surfaced as a
             // COMException.
             if (ValorRetorno == 1)
             {
@@ -553,7 +549,8 @@ namespace KNmMovSeBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the proxy, and the previous channel is not closed here.
+            // Each call replaces the proxy, and the previous channel is aborted here.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmMovSeBD.ServiceReference.IKNmMovSeWCF>(valueA, valueB).Channel;
             
         }

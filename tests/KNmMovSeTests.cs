@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
 using KNmMovSeBD;
 using Xunit;
 namespace KNmMovSeBD.Tests
@@ -42,6 +45,33 @@ namespace KNmMovSeBD.Tests
         {
             host.Abort();
             host = KNmMovSeWCF.Program.Iniciar(direccion);
+        }
+
+        private sealed class SalidaLenta : StringWriter
+        {
+            public override void WriteLine(String pValor)
+            {
+                base.WriteLine(pValor);
+                Thread.Sleep(1500);
+            }
+        }
+
+        private int VecesEjecutadaTrasRespuestaTardia(String pOperacion, Action pLlamada)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmMovSe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            TextWriter salida = Console.Out;
+            SalidaLenta impreso = new SalidaLenta();
+            Console.SetOut(impreso);
+            try
+            {
+                Assert.Throws<COMException>(pLlamada);
+            }
+            finally
+            {
+                Console.SetOut(salida);
+            }
+            return Regex.Matches(impreso.ToString(), pOperacion + "\\(").Count;
         }
 
         private Object GetRecords(String pComando)
@@ -99,6 +129,7 @@ namespace KNmMovSeBD.Tests
             Object parametros = "";
             cliente.AS_Execute("Empleados", "DELETE FROM EMPLEADOS", ref parametros, ref ownerData);
             Assert.Equal("DELETE FROM EMPLEADOS", ownerData);
+            Assert.Equal(1, VecesEjecutadaTrasRespuestaTardia("AS_ApplyUpdates", () => cliente.AS_ApplyUpdates("Empleados", "delta", 0, out errores, ref ownerData)));
         }
 
         [Fact]
@@ -172,6 +203,7 @@ namespace KNmMovSeBD.Tests
             Assert.Equal(new Object[] { "SELECT 1" }, filas);
             Assert.Equal(1, cliente.EjecutarSQL(new Object[] { "" }, out filas, out error));
             Assert.Equal("La sentencia SQL esta vacia", error);
+            Assert.Equal(1, VecesEjecutadaTrasRespuestaTardia("EjecutarSQL", () => cliente.EjecutarSQL(new Object[] { "INSERT" }, out filas, out error)));
         }
 
         [Fact]
@@ -190,6 +222,7 @@ namespace KNmMovSeBD.Tests
             Assert.Equal("Empleados 'SELECT 1' ['']", GetRecords("SELECT 1"));
             Reiniciar();
             Object filas;
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new Object[] { "SELECT 2" }, out filas, out error));
             Assert.Equal(0, cliente.EjecutarSQL(new Object[] { "SELECT 2" }, out filas, out error));
             Assert.Equal(new Object[] { "SELECT 2" }, filas);
             Ingresar("", out error);
@@ -210,7 +243,7 @@ namespace KNmMovSeBD.Tests
             cliente.Set_Appserver(servidor, "KNmMovSeWCF");
             Ingresar("ana", out error);
             Reiniciar();
-            Assert.Equal(0, Ingresar("ana", out error));
+            Assert.Equal(1, Ingresar("ana", out error));
             Assert.NotEmpty(error);
         }
 
