@@ -16,7 +16,7 @@ namespace KNmMovSeBD
         /// This must be called before any other member, because it creates the channel. Its two
         /// values are kept so that a reconnect can rebuild the same endpoint.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pServidor, string pServicio);
         /// <summary>
         /// The input passed here is kept, and it is replayed on every reconnect, so it must stay
         /// valid for the life of the object.
@@ -49,8 +49,8 @@ namespace KNmMovSeBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Servicio;
 
        
         /// <summary>
@@ -328,22 +328,22 @@ namespace KNmMovSeBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            Object[] pDatain;
+            Object[] pData;
             // DBNull input is sent as [""], because the contract has no way to express a missing
             // array.
             if (pDataIN is System.DBNull)
             {
-                pDatain = new Object[1];
-                pDatain[0] = "";
+                pData = new Object[1];
+                pData[0] = "";
             }
             else
             {
-                pDatain = ((System.Object[])(pDataIN));
+                pData = ((System.Object[])(pDataIN));
             }
             try
             {
                 Object[] pDataOUT2;
-                int rpta = com.Generic(pDatain, out pDataOUT2);
+                int rpta = com.Generic(pData, out pDataOUT2);
                 pDataOUT = pDataOUT2;
                 return rpta;
             }
@@ -535,7 +535,7 @@ namespace KNmMovSeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             int ValorRetorno = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // A login result of 1 aborts the retry, and its error text is surfaced as a
             // COMException.
@@ -545,13 +545,13 @@ namespace KNmMovSeBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pServidor, string pServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pServidor;
+            g_Servicio = pServicio;
             // Each call replaces the proxy, and the previous channel is aborted here.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KNmMovSeBD.ServiceReference.IKNmMovSeWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmMovSeBD.ServiceReference.IKNmMovSeWCF>(pServidor, pServicio).Channel;
             
         }
 
