@@ -105,9 +105,9 @@ namespace KNmMovSeBD
             Object[] parametros;
             // The contract requires Object[], so a scalar parameter is wrapped into a
             // single-element array.
-            if (!(Params is System.DBNull) && Params is Object[])
+            if (Params is Object[])
             {
-                parametros = (Object[])(Params);
+                parametros = (Object[])Params;
             }
             else
             {
@@ -296,8 +296,7 @@ namespace KNmMovSeBD
                 // place for InicializaServer to replay.
                 g_data_in = p_data_in;
                 Object[] pDataOUT;
-                Object[] pDataIN = (Object[])(p_data_in);
-                int rpta = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int rpta = com.ProgramLogin((Object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return rpta;
             }
@@ -338,7 +337,7 @@ namespace KNmMovSeBD
             }
             else
             {
-                pData = ((System.Object[])(pDataIN));
+                pData = (Object[])pDataIN;
             }
             try
             {
@@ -418,8 +417,7 @@ namespace KNmMovSeBD
             try
             {
                 Object[] pDataOUT2;
-                Object[] pArray = (Object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(pArray, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -445,9 +443,7 @@ namespace KNmMovSeBD
             {
                 // Any non-array input throws InvalidCastException, which is caught below and
                 // reported with the type name prefixed.
-                Object[] pdata = (Object[])pDataIN;
-                int rpta = com.GenerarRMT(pdata);
-                return rpta;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -470,8 +466,7 @@ namespace KNmMovSeBD
         {
             try
             {
-                Object[] pdata = (Object[])pDataIN;
-                com.AsignaEmpresa(pdata);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -494,9 +489,8 @@ namespace KNmMovSeBD
         {
             try
             {
-                Object[] pDataIN2 = (Object[])pDataIN;
                 Object[] pDataOUT2;
-                int rpta = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int rpta = com.EjecutarSQL((Object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return rpta;
             }
@@ -507,11 +501,9 @@ namespace KNmMovSeBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                // The input is cast again because the variables from the try block are out of
-                // scope here. The out parameters are assigned again on the retry path.
-                Object[] pDataIN2 = (Object[])pDataIN;
+                // The out parameters are assigned again on the retry path.
                 Object[] pDataOUT2;
-                int rpta = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int rpta = com.EjecutarSQL((Object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return rpta;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using Midas;
 namespace KNmMovSeBD.ServiceReference
 {
     #region Interface WCF
